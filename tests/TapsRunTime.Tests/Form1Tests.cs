@@ -58,6 +58,17 @@ namespace TapsRunTime.Tests
         }
 
         [Fact]
+        public void HeaderAndAddressBarShowTheIcon()
+        {
+            using (var form = new Form1())
+            {
+                Ui.Run(form.Show);
+                Assert.NotNull(Ui.Find<PictureBox>(form, "picHeaderIcon").Image);
+                Assert.NotNull(Ui.Find<PictureBox>(form, "picUriIcon").Image);
+            }
+        }
+
+        [Fact]
         public void BrowserEmulationIsSetForEveryExecutableName()
         {
             const string path = @"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION";
