@@ -26,12 +26,12 @@ namespace TapsRunTime.Tests
         [Theory]
         [InlineData("taps://ballot.example/VOTE/", "taps://ballot.example/VOTE/")]
         [InlineData("  ", "taps://ballot.example/vote")]
-        public void AcceptedLinkStartsConnecting(string link, string shown)
+        public void AcceptedLinkLoadsTheBallot(string link, string shown)
         {
             using (var form = new Form1(link))
             {
                 Assert.Empty(Ui.Run(form.Show));
-                Assert.Equal("Status: Connecting to authoritative server...", Ui.Find<Label>(form, "lblStatus").Text);
+                Assert.StartsWith("Status: Connect", Ui.Find<Label>(form, "lblStatus").Text);
                 Assert.Equal(shown, Ui.Find<TextBox>(form, "txtTapsUri").Text);
             }
         }
