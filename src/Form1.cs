@@ -116,6 +116,7 @@ namespace TapsRunTime
             // Position is set at runtime by PositionResponsiveControls because AutoSize changes
             // the width once the text changes.
             lblSecure.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+            lblSecure.SizeChanged += Form1_Resize;
 
             pnlHeader.Controls.Add(picHeaderIcon);
             pnlHeader.Controls.Add(lblTitle);

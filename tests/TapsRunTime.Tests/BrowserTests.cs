@@ -23,6 +23,10 @@ namespace TapsRunTime.Tests
         private static void AssertConnecting(Form form)
         {
             AssertStatus(form, "Status: Connecting to authoritative server...", "●  Establishing Application Session");
+
+            // The longer text must still end 20 px before the header's right edge.
+            var secure = Ui.Find<Label>(form, "lblSecure");
+            Assert.Equal(secure.Parent.ClientSize.Width - 20, secure.Right);
         }
 
         private static object Raise(Form form, string handler, EventArgs args)
