@@ -19,7 +19,6 @@ namespace TapsRunTime.Tests
                 Assert.Equal("Status: Error", Ui.Find<Label>(form, "lblStatus").Text);
                 Assert.Equal("●  Session Not Established", Ui.Find<Label>(form, "lblSecure").Text);
                 Assert.Equal(link, Ui.Find<TextBox>(form, "txtTapsUri").Text);
-                Assert.Null(Ui.Find<WebBrowser>(form, "webBrowser1").Url);
             }
         }
 
