@@ -9,20 +9,14 @@ namespace TapsRunTime.Tests
     /// <summary>Runs with the stand-in engine selected (MONO_BROWSER_ENGINE=webkit).</summary>
     public class BrowserTests
     {
-        private static void AssertStatus(Form form, string status, string session)
-        {
-            Assert.Equal(status, Ui.Find<Label>(form, "lblStatus").Text);
-            Assert.Equal(session, Ui.Find<Label>(form, "lblSecure").Text);
-        }
-
         private static void AssertConnected(Form form)
         {
-            AssertStatus(form, "Status: Connected — application loaded successfully.", "●  Secure Application Session");
+            Ui.AssertStatus(form, "Status: Connected — application loaded successfully.", "●  Secure Application Session");
         }
 
         private static void AssertConnecting(Form form)
         {
-            AssertStatus(form, "Status: Connecting to authoritative server...", "●  Establishing Application Session");
+            Ui.AssertStatus(form, "Status: Connecting to authoritative server...", "●  Establishing Application Session");
 
             // The longer text must still end 20 px before the header's right edge.
             var secure = Ui.Find<Label>(form, "lblSecure");

@@ -16,8 +16,7 @@ namespace TapsRunTime.Tests
             using (var form = new Form1(link))
             {
                 Assert.Equal(new[] { message }, Ui.Run(form.Show));
-                Assert.Equal("Status: Error", Ui.Find<Label>(form, "lblStatus").Text);
-                Assert.Equal("●  Session Not Established", Ui.Find<Label>(form, "lblSecure").Text);
+                Ui.AssertStatus(form, "Status: Error", "●  Session Not Established");
                 Assert.Equal(link, Ui.Find<TextBox>(form, "txtTapsUri").Text);
             }
         }

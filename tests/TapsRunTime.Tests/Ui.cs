@@ -51,5 +51,11 @@ namespace TapsRunTime.Tests
         {
             return (T)parent.Controls.Find(name, true).Single();
         }
+
+        public static void AssertStatus(Form form, string status, string session)
+        {
+            Assert.Equal(status, Find<Label>(form, "lblStatus").Text);
+            Assert.Equal(session, Find<Label>(form, "lblSecure").Text);
+        }
     }
 }
