@@ -379,7 +379,7 @@ namespace TapsRunTime
 
         private void btnRefresh_Click(object sender, EventArgs e)
         {
-            LoadVotingApplication();
+            Form1_Load(sender, e);
         }
 
         /// <summary>
